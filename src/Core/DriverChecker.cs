@@ -172,7 +172,7 @@ public static class DriverChecker
             var psi = new ProcessStartInfo
             {
                 FileName               = "pnputil",
-                ArgumentList           = { "/delete-driver", driver.InfName, "/uninstall", "/force" },
+                Arguments              = $"/delete-driver \"{driver.InfName}\" /uninstall /force",
                 UseShellExecute        = false,
                 CreateNoWindow         = true,
                 RedirectStandardOutput = true,

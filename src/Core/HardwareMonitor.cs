@@ -109,31 +109,31 @@ public sealed class HardwareMonitor : IDisposable
     /// </summary>
     private static void InitNvapi(out nint lib, out nint gpuHandle, out NvAPI_GPU_GetThermalSettings? getTemp)
     {
-        lib = nint.Zero; gpuHandle = nint.Zero; getTemp = null;
+        lib = IntPtr.Zero; gpuHandle = IntPtr.Zero; getTemp = null;
         try
         {
             lib = LoadLibrary("nvapi64.dll");
-            if (lib == nint.Zero) return;
+            if (lib == IntPtr.Zero) return;
             nint qiPtr = GetProcAddress(lib, "nvapi_QueryInterface");
-            if (qiPtr == nint.Zero) { FreeLibrary(lib); lib = nint.Zero; return; }
+            if (qiPtr == IntPtr.Zero) { FreeLibrary(lib); lib = IntPtr.Zero; return; }
             var qi = Marshal.GetDelegateForFunctionPointer<NvAPI_QueryInterface_t>(qiPtr);
             nint initPtr = qi(0x0150E828u);
-            if (initPtr == nint.Zero || Marshal.GetDelegateForFunctionPointer<NvAPI_Initialize_t>(initPtr)() != 0)
-            { FreeLibrary(lib); lib = nint.Zero; return; }
+            if (initPtr == IntPtr.Zero || Marshal.GetDelegateForFunctionPointer<NvAPI_Initialize_t>(initPtr)() != 0)
+            { FreeLibrary(lib); lib = IntPtr.Zero; return; }
             nint enumPtr = qi(0xE5AC921Fu);
-            if (enumPtr == nint.Zero) { FreeLibrary(lib); lib = nint.Zero; return; }
+            if (enumPtr == IntPtr.Zero) { FreeLibrary(lib); lib = IntPtr.Zero; return; }
             // Length must match SizeConst = 64 in the delegate's marshalling.
             var handles = new nint[64];
             if (Marshal.GetDelegateForFunctionPointer<NvAPI_EnumGPUs_t>(enumPtr)(handles, out int cnt) != 0 || cnt <= 0)
-            { FreeLibrary(lib); lib = nint.Zero; return; }
+            { FreeLibrary(lib); lib = IntPtr.Zero; return; }
             // Only the first enumerated GPU is queried for temperature.
             gpuHandle = handles[0];
             nint tsPtr = qi(0xE3640A56u);
-            if (tsPtr != nint.Zero) getTemp = Marshal.GetDelegateForFunctionPointer<NvAPI_GPU_GetThermalSettings>(tsPtr);
+            if (tsPtr != IntPtr.Zero) getTemp = Marshal.GetDelegateForFunctionPointer<NvAPI_GPU_GetThermalSettings>(tsPtr);
         }
         catch
         {
-            if (lib != nint.Zero) { FreeLibrary(lib); lib = nint.Zero; }
+            if (lib != IntPtr.Zero) { FreeLibrary(lib); lib = IntPtr.Zero; }
         }
     }
 
@@ -154,23 +154,23 @@ public sealed class HardwareMonitor : IDisposable
         out nint pmData, out int pmAdapter, out uint pmDevice,
         out ADL_OD6Temp? od6, out ADL_OD5Temp? od5)
     {
-        lib = nint.Zero; ctx = nint.Zero; malloc = null; numAdapters = 0;
-        pmStop = null; devDestroy = null; pmData = nint.Zero; pmAdapter = -1; pmDevice = 0; od6 = null; od5 = null;
+        lib = IntPtr.Zero; ctx = IntPtr.Zero; malloc = null; numAdapters = 0;
+        pmStop = null; devDestroy = null; pmData = IntPtr.Zero; pmAdapter = -1; pmDevice = 0; od6 = null; od5 = null;
         try
         {
             lib = LoadLibrary("atiadlxx.dll");
-            if (lib == nint.Zero) { log.Append("no dll"); return; }
+            if (lib == IntPtr.Zero) { log.Append("no dll"); return; }
             nint createPtr = GetProcAddress(lib, "ADL2_Main_Control_Create");
-            if (createPtr == nint.Zero) { FreeLibrary(lib); lib = nint.Zero; log.Append("no create"); return; }
+            if (createPtr == IntPtr.Zero) { FreeLibrary(lib); lib = IntPtr.Zero; log.Append("no create"); return; }
 
             malloc = (sz) => Marshal.AllocHGlobal(sz);
             var create = Marshal.GetDelegateForFunctionPointer<ADL_Create>(createPtr);
             // On failure, malloc is cleared together with the library, since nothing else will use
             // the callback.
-            if (create(malloc, 1, ref ctx) != 0 || ctx == nint.Zero) { FreeLibrary(lib); lib = nint.Zero; malloc = null; log.Append("ctx fail"); return; }
+            if (create(malloc, 1, ref ctx) != 0 || ctx == IntPtr.Zero) { FreeLibrary(lib); lib = IntPtr.Zero; malloc = null; log.Append("ctx fail"); return; }
 
             nint numPtr = GetProcAddress(lib, "ADL2_Adapter_NumberOfAdapters_Get");
-            if (numPtr != nint.Zero)
+            if (numPtr != IntPtr.Zero)
                 Marshal.GetDelegateForFunctionPointer<ADL_GetNumAdapters>(numPtr)(ctx, ref numAdapters);
             // If the count query is missing or reports no adapters, indices 0 to 7 are probed
             // blindly.
@@ -179,17 +179,17 @@ public sealed class HardwareMonitor : IDisposable
 
             // OD6 current GPU temp
             nint od6Ptr = GetProcAddress(lib, "ADL2_Overdrive6_Temperature_Get");
-            if (od6Ptr != nint.Zero) od6 = Marshal.GetDelegateForFunctionPointer<ADL_OD6Temp>(od6Ptr);
+            if (od6Ptr != IntPtr.Zero) od6 = Marshal.GetDelegateForFunctionPointer<ADL_OD6Temp>(od6Ptr);
 
             // OD5 fallback temperature
             nint od5Ptr = GetProcAddress(lib, "ADL2_Overdrive5_Temperature_Get");
-            if (od5Ptr != nint.Zero) od5 = Marshal.GetDelegateForFunctionPointer<ADL_OD5Temp>(od5Ptr);
+            if (od5Ptr != IntPtr.Zero) od5 = Marshal.GetDelegateForFunctionPointer<ADL_OD5Temp>(od5Ptr);
 
             nint piCreatePtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Create");
             nint piDestroyPtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Destroy");
             nint piStartPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Start");
             nint piStopPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Stop");
-            if (piStartPtr != nint.Zero && piStopPtr != nint.Zero && piCreatePtr != nint.Zero && piDestroyPtr != nint.Zero)
+            if (piStartPtr != IntPtr.Zero && piStopPtr != IntPtr.Zero && piCreatePtr != IntPtr.Zero && piDestroyPtr != IntPtr.Zero)
             {
                 pmStop = Marshal.GetDelegateForFunctionPointer<ADL_PMLogStop>(piStopPtr);
                 devDestroy = Marshal.GetDelegateForFunctionPointer<ADL_PMLogDeviceDestroy>(piDestroyPtr);
@@ -215,10 +215,10 @@ public sealed class HardwareMonitor : IDisposable
                     int cd = pmDeviceCreate(ctx, a, ref dev);
                     log.Append($"dev[{a}]={cd} ");
                     if (cd != 0) continue;
-                    nint outData = nint.Zero;
+                    nint outData = IntPtr.Zero;
                     int c = pmStart(ctx, a, input, ref outData, dev);
                     log.Append($"start[{a}]={c} ");
-                    if (c == 0 && outData != nint.Zero)
+                    if (c == 0 && outData != IntPtr.Zero)
                     { pmData = outData; pmAdapter = a; pmDevice = dev; log.Append("PM-OK "); break; }
                     // A device created for an adapter that failed to start is destroyed right
                     // away, so at most one device stays open.
@@ -308,7 +308,7 @@ public sealed class HardwareMonitor : IDisposable
     private float ReadGpuTemp()
     {
         // 1) ADL PM logging — first valid temperature sensor
-        if (_adlPmData != nint.Zero)
+        if (_adlPmData != IntPtr.Zero)
         {
             try
             {
@@ -329,7 +329,7 @@ public sealed class HardwareMonitor : IDisposable
             catch { }
         }
         // 2) OD6: current GPU temp
-        if (_adlOD6Temp != null && _adlCtx != nint.Zero)
+        if (_adlOD6Temp != null && _adlCtx != IntPtr.Zero)
         {
             // Adapters are probed in index order, and the first plausible reading wins.
             for (int a = 0; a < _adlNumAdapters; a++)
@@ -347,7 +347,7 @@ public sealed class HardwareMonitor : IDisposable
             }
         }
         // 3) OD5, Thermal-Controller 0
-        if (_adlOD5Temp != null && _adlCtx != nint.Zero)
+        if (_adlOD5Temp != null && _adlCtx != IntPtr.Zero)
         {
             for (int a = 0; a < _adlNumAdapters; a++)
             {
@@ -365,7 +365,7 @@ public sealed class HardwareMonitor : IDisposable
             }
         }
         // 4) NVAPI (Nvidia) — Fallback wenn kein AMD-ADL verfügbar
-        if (_nvGetTemp != null && _nvGpuHandle != nint.Zero)
+        if (_nvGetTemp != null && _nvGpuHandle != IntPtr.Zero)
         {
             const int thermSize = 80;
             // Zeroed before use so fields the driver does not fill read as 0.
@@ -529,21 +529,21 @@ public sealed class HardwareMonitor : IDisposable
         _cpuCounter.Dispose();
         foreach (var c in _gpuEngineCounters) c.Dispose();
         _gpuMemCounter?.Dispose();
-        if (_adlPmData != nint.Zero && _adlPmStop != null && _adlCtx != nint.Zero)
+        if (_adlPmData != IntPtr.Zero && _adlPmStop != null && _adlCtx != IntPtr.Zero)
         {
             try { _adlPmStop(_adlCtx, _adlPmAdapter, _adlPmData); } catch { }
         }
-        if (_adlDevice != 0 && _adlDevDestroy != null && _adlCtx != nint.Zero)
+        if (_adlDevice != 0 && _adlDevDestroy != null && _adlCtx != IntPtr.Zero)
         {
             try { _adlDevDestroy(_adlCtx, _adlDevice); } catch { }
         }
-        if (_adlCtx != nint.Zero && _adlLib != nint.Zero)
+        if (_adlCtx != IntPtr.Zero && _adlLib != IntPtr.Zero)
         {
             var destroyPtr = GetProcAddress(_adlLib, "ADL2_Main_Control_Destroy");
-            if (destroyPtr != nint.Zero)
+            if (destroyPtr != IntPtr.Zero)
                 try { Marshal.GetDelegateForFunctionPointer<ADL_Destroy>(destroyPtr)(_adlCtx); } catch { }
         }
-        if (_adlLib != nint.Zero) FreeLibrary(_adlLib);
-        if (_nvapiLib != nint.Zero) FreeLibrary(_nvapiLib);
+        if (_adlLib != IntPtr.Zero) FreeLibrary(_adlLib);
+        if (_nvapiLib != IntPtr.Zero) FreeLibrary(_nvapiLib);
     }
 }

@@ -140,7 +140,10 @@ public static class DnsOptimizer
                 await udp.SendAsync(query, query.Length, ep);
                 using var linked = CancellationTokenSource.CreateLinkedTokenSource(ct);
                 linked.CancelAfter(2000);
-                var resp = await udp.ReceiveAsync(linked.Token);
+                // net48 has no ReceiveAsync(CancellationToken): the delay ends the wait at the limit.
+                var receive = udp.ReceiveAsync();
+                if (await Task.WhenAny(receive, Task.Delay(Timeout.Infinite, linked.Token)) != receive) continue;
+                var resp = await receive;
                 sw.Stop();
                 // Any reply of at least 2 bytes counts, and it is not matched against the
                 // transaction id.

@@ -54,7 +54,7 @@ namespace GamingOptimizer.Core
                 int cores = Math.Max(1, Environment.ProcessorCount);
 
                 var list = new List<ProcessInfo>();
-                foreach (var (pid, (proc, startCpu)) in snapshot)
+                foreach (var (proc, startCpu) in snapshot.Values)
                 {
                     try
                     {

@@ -107,10 +107,10 @@ namespace GamingOptimizer.Core
 
             using var resp   = await _http.GetAsync(DownUrl, HttpCompletionOption.ResponseHeadersRead, ct);
             resp.EnsureSuccessStatusCode();
-            using var stream = await resp.Content.ReadAsStreamAsync(ct);
+            using var stream = await resp.Content.ReadAsStreamAsync();
             var buf          = new byte[81_920];
             int n;
-            while ((n = await stream.ReadAsync(buf, ct)) > 0)
+            while ((n = await stream.ReadAsync(buf, 0, buf.Length, ct)) > 0)
             {
                 bytes += n;
                 // Rate in decimal megabits. Example: 10,000,000 bytes after 2 s gives 80,000,000 /

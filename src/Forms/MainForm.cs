@@ -1125,8 +1125,8 @@ public partial class MainForm : Form
             int x2 = pad + (int)((TempHistoryMax - arr.Length + i    ) * xStep);
             // Values are clamped to 0..100, so readings above 100 °C and a 0 for a missing sensor
             // stay inside the plot. A 0 is drawn on the bottom line at h-pad.
-            int y1 = pad + (int)((100f - Math.Clamp(arr[i-1], 0, 100)) / 100f * (h - 2 * pad));
-            int y2 = pad + (int)((100f - Math.Clamp(arr[i  ], 0, 100)) / 100f * (h - 2 * pad));
+            int y1 = pad + (int)((100f - Math.Min(Math.Max(arr[i-1], 0), 100)) / 100f * (h - 2 * pad));
+            int y2 = pad + (int)((100f - Math.Min(Math.Max(arr[i  ], 0), 100)) / 100f * (h - 2 * pad));
             g.DrawLine(pen, x1, y1, x2, y2);
         }
 
@@ -1136,7 +1136,7 @@ public partial class MainForm : Form
             // The label's x is derived from slot 59, like the newest point, and is then pulled
             // left to at most w-60 so the text fits.
             int lx = pad + (int)(59 * xStep) + 2;
-            int ly = pad + (int)((100f - Math.Clamp(arr[^1], 0, 100)) / 100f * (h - 2 * pad)) - 10;
+            int ly = pad + (int)((100f - Math.Min(Math.Max(arr[^1], 0), 100)) / 100f * (h - 2 * pad)) - 10;
             using var cf = new Font("Segoe UI", 7.5f, FontStyle.Bold);
             using var cb = new SolidBrush(color);
             // The label is clamped to stay between 2 px from the top and 14 px from the bottom, so

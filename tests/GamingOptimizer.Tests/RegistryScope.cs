@@ -1,0 +1,52 @@
+using Microsoft.Win32;
+
+namespace GamingOptimizer.Tests;
+
+/// <summary>
+/// Remembers the registry values and keys a test touches and puts them back on Dispose.
+/// </summary>
+internal sealed class RegistryScope : IDisposable
+{
+    private readonly List<(RegistryKey Hive, string Path, string Name, object? Old)> _values = new();
+    private readonly List<(RegistryKey Hive, string Path)> _keys = new();
+
+    public RegistryScope Track(RegistryKey hive, string path, params string[] names)
+    {
+        foreach (var name in names)
+        {
+            using var k = hive.OpenSubKey(path);
+            _values.Add((hive, path, name, k?.GetValue(name)));
+        }
+        return this;
+    }
+
+    /// <summary>Writes a DWORD, or deletes the value when null.</summary>
+    public RegistryScope Set(RegistryKey hive, string path, string name, object? value)
+    {
+        Track(hive, path, name);
+        using var k = hive.CreateSubKey(path)!;
+        if (value == null) k.DeleteValue(name, false);
+        else k.SetValue(name, value);
+        return this;
+    }
+
+    /// <summary>A key that the test creates and that is deleted afterwards.</summary>
+    public RegistryScope NewKey(RegistryKey hive, string path)
+    {
+        hive.CreateSubKey(path)!.Dispose();
+        _keys.Add((hive, path));
+        return this;
+    }
+
+    public void Dispose()
+    {
+        for (int i = _values.Count - 1; i >= 0; i--)
+        {
+            var (hive, path, name, old) = _values[i];
+            using var k = hive.CreateSubKey(path)!;
+            if (old == null) k.DeleteValue(name, false);
+            else k.SetValue(name, old);
+        }
+        foreach (var (hive, path) in _keys) hive.DeleteSubKeyTree(path, false);
+    }
+}
