@@ -497,7 +497,7 @@ public sealed class HardwareMonitor : IDisposable
         catch { return "–"; }
     }
 
-    // Dedicated VRAM: Registry qwMemorySize (WMI AdapterRAM ist auf >4 GB 32-Bit-gesättigt)
+    // Dedicated VRAM: Registry HardwareInformation.qwMemorySize (WMI AdapterRAM ist auf >4 GB 32-Bit-gesättigt)
     private static float ReadGpuVramTotalMb()
     {
         try
@@ -509,7 +509,7 @@ public sealed class HardwareMonitor : IDisposable
                 using var sub = root.OpenSubKey(key);
                 // Takes the first subkey holding a binary value of at least 8 bytes, read as a
                 // byte count. For example, 8589934592 bytes gives 8192 MB.
-                if (sub?.GetValue("qwMemorySize") is byte[] b && b.Length >= 8)
+                if (sub?.GetValue("HardwareInformation.qwMemorySize") is byte[] b && b.Length >= 8)
                     return BitConverter.ToInt64(b, 0) / 1_048_576f;
             }
         }

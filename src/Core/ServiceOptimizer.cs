@@ -42,7 +42,7 @@ namespace GamingOptimizer.Core
             new() { ServiceName="XboxNetApiSvc",DisplayName="Xbox Live Netzwerk",          Description="Netzwerkfunktionen für Xbox Live-Dienste.",       Recommendation="Nur deaktivieren wenn keine Xbox-Dienste benötigt werden.", IsCritical=true },
             new() { ServiceName="TabletInputService", DisplayName="Tablet-PC-Eingabe",    Description="Unterstützung für Stifteingabe.",                 Recommendation="Deaktivieren wenn kein Touchscreen/Stift vorhanden.", IsCritical=false },
             new() { ServiceName="WbioSrvc",     DisplayName="Windows-Biometrie",           Description="Fingerabdruck / Gesichtserkennung (Windows Hello).",Recommendation="Nur deaktivieren wenn Windows Hello nicht genutzt wird.", IsCritical=true },
-            new() { ServiceName="PrintSpooler", DisplayName="Druckwarteschlange",          Description="Verwaltet Druckaufträge.",                        Recommendation="Stoppen wenn kein Drucker angeschlossen ist.", IsCritical=false },
+            new() { ServiceName="Spooler",      DisplayName="Druckwarteschlange",          Description="Verwaltet Druckaufträge.",                        Recommendation="Stoppen wenn kein Drucker angeschlossen ist.", IsCritical=false },
         };
 
         public static List<GameServiceInfo> GetServices()

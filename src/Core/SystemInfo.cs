@@ -136,8 +136,8 @@ public static class DiskHealthChecker
                             // The first temperature attribute with a value from 1 to 119 wins, and
                             // later ones are ignored.
                             case 0xBE or 0xC2: if (disk.Temperature < 0) { int tv = (int)(raw6 & 0xFF); if (tv > 0 && tv < 120) disk.Temperature = tv; } break;
-                            // Only the low 16 bits are kept, so 70,000 hours reads as 4,464.
-                            case 0x09: disk.PowerOnHours = (int)(raw6 & 0xFFFF); break;
+                            // The low 32 bits hold the hours, so 70,000 hours reads as 70,000.
+                            case 0x09: disk.PowerOnHours = (int)(raw6 & 0xFFFFFFFF); break;
                             case 0x05: disk.ReallocSectors = (int)(raw6 & 0xFFFF); break;
                         }
                     }

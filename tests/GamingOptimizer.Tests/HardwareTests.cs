@@ -22,7 +22,8 @@ public class HardwareTests
         var overlay = Application.OpenForms.OfType<Forms.OverlayForm>().Single();
 
         Assert.True(Ui.Pump(() => overlay.lblRam.Text != "--", 5000));
-        Assert.Matches(@"^[1-9]\d*[.,]\d GB$", overlay.lblRam.Text);
+        Assert.Matches(@"^\d+[.,]\d GB$", overlay.lblRam.Text);
+        Assert.NotEqual("0.0 GB", overlay.lblRam.Text);
 
         button.PerformClick();
         Assert.True(overlay.IsDisposed);

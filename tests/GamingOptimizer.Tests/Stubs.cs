@@ -11,6 +11,19 @@ internal static class Stubs
 
     public static void ClearLog() { if (File.Exists(LogPath)) File.Delete(LogPath); }
 
+    /// <summary>Points the WMI stand-in at Data/pc.xml until disposed.</summary>
+    public static IDisposable TestPc()
+    {
+        var old = Environment.GetEnvironmentVariable("WMI_DATA");
+        Environment.SetEnvironmentVariable("WMI_DATA", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "pc.xml"));
+        return new Restore(() => Environment.SetEnvironmentVariable("WMI_DATA", old));
+    }
+
+    private sealed class Restore(Action undo) : IDisposable
+    {
+        public void Dispose() => undo();
+    }
+
     public static string Run(string file, string args)
     {
         using var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true })!;

@@ -48,10 +48,10 @@ internal static class Ui
     }
 
     /// <summary>
-    /// Clicks and answers every message box that opens meanwhile with the given button. Returns
-    /// the texts of the boxes in order.
+    /// Clicks and answers every message box that opens meanwhile with the given button, waiting
+    /// for at least the given number of boxes. Returns the texts of the boxes in order.
     /// </summary>
-    public static List<string> Click(Button button, DialogResult answer = DialogResult.OK)
+    public static List<string> Click(Button button, DialogResult answer = DialogResult.OK, int boxes = 0)
     {
         var texts = new List<string>();
         using var timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -67,6 +67,7 @@ internal static class Ui
         };
         timer.Start();
         button.PerformClick();
+        Pump(() => texts.Count >= boxes);
         timer.Stop();
         return texts;
     }
