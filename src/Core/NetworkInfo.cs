@@ -125,7 +125,8 @@ public static class DnsOptimizer
     {
         const int Port = 53;
         byte[] query = BuildDnsQuery("cloudflare.com");
-        var ep = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(serverIp), Port);
+        // DNS_TEST_SERVER, where set, is asked in place of the server itself.
+        var ep = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("DNS_TEST_SERVER") ?? serverIp), Port);
 
         long best = long.MaxValue;
         // Three attempts are made and the fastest kept. Each waits at most 2 s for a reply, a

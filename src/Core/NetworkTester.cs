@@ -40,7 +40,8 @@ public static class NetworkTester
         var tasks = new List<Task>();
         foreach (var (name, host) in Servers)
         {
-            var n = name; var h = host;
+            // PING_HOST, where set, takes the place of every server's host.
+            var n = name; var h = Environment.GetEnvironmentVariable("PING_HOST") ?? host;
             tasks.Add(Task.Run(async () =>
             {
                 var pr = await PingOneAsync(n, h);

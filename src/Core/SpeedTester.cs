@@ -30,11 +30,15 @@ namespace GamingOptimizer.Core
     public static class SpeedTester
     {
         /// <summary>
+        /// SPEEDTEST_URL, where set, replaces the server.
+        /// </summary>
+        static readonly string BaseUrl = Environment.GetEnvironmentVariable("SPEEDTEST_URL") ?? "https://speed.cloudflare.com";
+        /// <summary>
         /// Requests 25,000,000 bytes, which matches the "25 MB" in the progress labels.
         /// </summary>
-        const string DownUrl = "https://speed.cloudflare.com/__down?bytes=25000000";
-        const string UpUrl   = "https://speed.cloudflare.com/__up";
-        const string PingUrl = "https://speed.cloudflare.com/__down?bytes=1";
+        static readonly string DownUrl = BaseUrl + "/__down?bytes=25000000";
+        static readonly string UpUrl   = BaseUrl + "/__up";
+        static readonly string PingUrl = BaseUrl + "/__down?bytes=1";
         const long   UpBytes = 10_000_000;
 
         // Handler requests no decompression so the byte count reflects what is actually transferred.
