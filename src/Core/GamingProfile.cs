@@ -74,7 +74,7 @@ public static class GamingProfile
             SystemChecker.SetDword(Registry.CurrentUser, SystemChecker.VisualFxKey, "VisualFXSetting", performance ? 2 : 1);
             if (performance) SystemParametersHelper.SetBestPerformance();
             else             SystemParametersHelper.SetBestAppearance();
-            return (true, performance ? "Visuelle Effekte: beste Leistung." : "Visuelle Effekte: beste Darstellung.");
+            return (true, performance ? "Beste Leistung eingestellt." : "Beste Darstellung eingestellt.");
         }
         catch (Exception ex) { return (false, "Fehler: " + ex.Message); }
     }

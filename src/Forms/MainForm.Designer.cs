@@ -95,7 +95,7 @@ public partial class MainForm
         // =====================================================================
         // Content Panel
 
-        pnlContent = new Panel { Dock = DockStyle.Fill, BackColor = bgDark, Padding = new Padding(20) };
+        pnlContent = new Panel { Dock = DockStyle.Fill, BackColor = bgDark, Padding = new Padding(20), Size = new Size(910, 720) };
 
         // ---- Check Panel
         pnlCheck = MakeContentPanel(bgDark);
@@ -866,7 +866,9 @@ public partial class MainForm
 
     private static Panel MakeContentPanel(Color bg)
     {
-        return new Panel { Dock = DockStyle.Fill, BackColor = bg, Visible = false, Padding = new Padding(4) };
+        // Sized as in the 1100 x 720 window (as is pnlContent), so that the anchors of the controls
+        // placed at design coordinates keep them where they were placed.
+        return new Panel { Dock = DockStyle.Fill, BackColor = bg, Visible = false, Padding = new Padding(4), Size = new Size(870, 680) };
     }
 
     private static Label MakeSectionTitle(string text, Color fore, Font font)

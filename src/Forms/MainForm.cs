@@ -129,14 +129,15 @@ public partial class MainForm : Form
         // Check: "Als gelöst markieren" via right-click context menu
         ctxChecks.Items[0].Click += OnMarkCheckSolved;
         // A right-click selects the clicked row, so OnMarkCheckSolved acts on it. Header clicks
-        // (RowIndex -1) get no menu.
-        dgvChecks.CellContextMenuStripNeeded += (_, e) =>
+        // (RowIndex -1) get no menu. CellContextMenuStripNeeded would fire only for a bound or
+        // virtual grid, so the menu is shown here.
+        dgvChecks.CellMouseDown += (_, e) =>
         {
-            if (e.RowIndex >= 0)
+            if (e.RowIndex >= 0 && e.Button == MouseButtons.Right)
             {
                 dgvChecks.ClearSelection();
                 dgvChecks.Rows[e.RowIndex].Selected = true;
-                e.ContextMenuStrip = ctxChecks;
+                ctxChecks.Show(Cursor.Position);
             }
         };
         pnlTempGraph.Paint += OnPaintTempGraph;

@@ -1,3 +1,4 @@
+using System.Reflection;
 using GamingOptimizer.Core;
 using Microsoft.Win32;
 
@@ -69,9 +70,12 @@ public class CheckTests : IDisposable
         form.btnRunCheck.PerformClick();
         var before = form.lblScore.Text;
         var row = form.dgvChecks.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells["colStatus"].Value != "OK");
-        form.dgvChecks.ClearSelection();
-        row.Selected = true;
 
+        // A right-click on the row opens the menu with the row selected.
+        typeof(DataGridView).GetMethod("OnCellMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(form.dgvChecks,
+            new object[] { new DataGridViewCellMouseEventArgs(1, row.Index, 5, 5, new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0)) });
+        Assert.True(form.ctxChecks.Visible);
+        Assert.Equal(new[] { row }, form.dgvChecks.SelectedRows.Cast<DataGridViewRow>());
         form.ctxChecks.Items[0].PerformClick();
 
         Assert.Equal("OK", row.Cells["colStatus"].Value);

@@ -17,7 +17,7 @@ public class ProfileTests : IDisposable
             .Track(hkcu, SystemChecker.GameConfigKey, "GameDVR_Enabled", "GameDVR_FSEBehaviorMode")
             .Track(hkcu, SystemChecker.GameDvrKey, "AppCaptureEnabled")
             .Track(hkcu, SystemChecker.VisualFxKey, "VisualFXSetting")
-            .Track(hkcu, @"SOFTWARE\GamingOptimizer", "GamingProfileActive");
+            .Set(hkcu, @"SOFTWARE\GamingOptimizer", "GamingProfileActive", null);
         Stubs.ClearLog();
     }
 
@@ -69,6 +69,6 @@ public class ProfileTests : IDisposable
         form.btnVisualOptik.PerformClick();
         Assert.Equal(1, Value(SystemChecker.VisualFxKey, "VisualFXSetting"));
         Assert.Contains("iMinAnimate=1", Stubs.Log);
-        Assert.Equal("Visuelle Effekte: beste Darstellung.", form.lblVisualStatus.Text);
+        Assert.Equal("Beste Darstellung eingestellt.", form.lblVisualStatus.Text);
     }
 }
