@@ -41,8 +41,8 @@ public static class GamingProfile
     {
         try
         {
-            // Game Mode and HAGS stay as they are.
-            var (exit, output) = SystemChecker.Powercfg("/setactive " + SystemChecker.Balanced);
+            // Game Mode and HAGS stay as they are. The power plan comes last, so that a failing
+            // powercfg leaves nothing else unrestored.
             SystemChecker.SetDword(Registry.CurrentUser, SystemChecker.GameConfigKey, "GameDVR_Enabled", 1);
             SystemChecker.SetDword(Registry.CurrentUser, SystemChecker.GameDvrKey, "AppCaptureEnabled", 1);
             var (visualOk, visualMsg) = SetVisualEffects(false);
@@ -56,6 +56,7 @@ public static class GamingProfile
             }
             using (var k = Registry.CurrentUser.OpenSubKey(AppKey, writable: true))
                 k?.DeleteValue(ActiveValue, throwOnMissingValue: false);
+            var (exit, output) = SystemChecker.Powercfg("/setactive " + SystemChecker.Balanced);
 
             if (exit != 0) return (false, $"Gaming Profil deaktiviert, Energieplan nicht gesetzt: {output.Trim()}");
             if (!visualOk) return (false, "Gaming Profil deaktiviert, " + visualMsg);

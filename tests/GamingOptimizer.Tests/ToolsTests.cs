@@ -23,22 +23,22 @@ public class ToolsTests
     public void Autostart_DisableAndEnableRoundTrip()
     {
         using var reg = new RegistryScope()
-            .Set(Registry.CurrentUser, RunKey, "GoTestApp", "/usr/bin/true --tray")
-            .Track(Registry.CurrentUser, @"SOFTWARE\GamingOptimizer\DisabledStartup", "HKCU|GoTestApp");
+            .Set(Registry.CurrentUser, RunKey, "GoTest|App", "/usr/bin/true --tray")
+            .Track(Registry.CurrentUser, @"SOFTWARE\GamingOptimizer\DisabledStartup", "HKCU|GoTest|App");
         using var form = Ui.Open("Tools");
-        ListViewItem Item() => form.lvStartup.Items.Cast<ListViewItem>().Single(i => i.Text == "GoTestApp");
+        ListViewItem Item() => form.lvStartup.Items.Cast<ListViewItem>().Single(i => i.Text == "GoTest|App");
         Assert.True(Item().Checked);
 
         Item().Selected = true;
         Assert.Contains("deaktiviert", Assert.Single(Ui.Click(form.btnDisable)));
         Assert.False(Item().Checked);
         using (var run = Registry.CurrentUser.OpenSubKey(RunKey))
-            Assert.Null(run!.GetValue("GoTestApp"));
+            Assert.Null(run!.GetValue("GoTest|App"));
 
         Item().Selected = true;
         Assert.Contains("aktiviert", Assert.Single(Ui.Click(form.btnEnable)));
         Assert.True(Item().Checked);
         using (var run = Registry.CurrentUser.OpenSubKey(RunKey))
-            Assert.Equal("/usr/bin/true --tray", run!.GetValue("GoTestApp"));
+            Assert.Equal("/usr/bin/true --tray", run!.GetValue("GoTest|App"));
     }
 }

@@ -1,3 +1,4 @@
+using System.Drawing;
 using Microsoft.Win32;
 
 namespace GamingOptimizer.Tests;
@@ -47,6 +48,14 @@ public class WmiTests : IDisposable
         Assert.Equal("Test GPU 7700", form.lblGpuName.Text);
         Assert.EndsWith("Temp: 50°C", form.lblCpuStats.Text);
         Assert.EndsWith("VRAM: 0/12288 MB", form.lblGpuStats.Text);
+
+        // The next tick adds a second sample, and the graph draws the CPU line.
+        Ui.Pump(() => false, 2500);
+        using var graph = new Bitmap(form.pnlTempGraph.Width, form.pnlTempGraph.Height);
+        form.pnlTempGraph.DrawToBitmap(graph, new Rectangle(Point.Empty, graph.Size));
+        var cpuBlue = Color.FromArgb(80, 160, 255).ToArgb();
+        Assert.Contains(Enumerable.Range(0, graph.Width * graph.Height),
+            i => graph.GetPixel(i % graph.Width, i / graph.Width).ToArgb() == cpuBlue);
     }
 
     [Fact]
