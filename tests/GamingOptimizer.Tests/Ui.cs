@@ -18,20 +18,14 @@ internal static class Ui
         return form;
     }
 
-    public static T Find<T>(Control root, string text) where T : Control
-    {
-        foreach (Control c in root.Controls)
-        {
-            if (c is T t && c.Text == text) return t;
-            var inner = FindOrNull<T>(c, text);
-            if (inner != null) return inner;
-        }
-        throw new InvalidOperationException($"'{text}' nicht gefunden");
-    }
+    public static T Find<T>(Control root, string text) where T : Control =>
+        FindOrNull<T>(root, text) ?? throw new InvalidOperationException($"'{text}' nicht gefunden");
 
     private static T? FindOrNull<T>(Control root, string text) where T : Control
     {
-        try { return Find<T>(root, text); } catch (InvalidOperationException) { return null; }
+        foreach (Control c in root.Controls)
+            if ((c is T t && c.Text == text ? t : FindOrNull<T>(c, text)) is { } found) return found;
+        return null;
     }
 
     /// <summary>Runs the message loop until done() holds; false after the timeout.</summary>
