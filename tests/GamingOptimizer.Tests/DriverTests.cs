@@ -15,8 +15,7 @@ public class DriverTests : IDisposable
     private static Forms.MainForm Scanned()
     {
         var form = Ui.Open("Treiber");
-        form.btnScanDrivers.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnScanDrivers.Enabled));
+        Ui.ClickAndWait(form.btnScanDrivers);
         return form;
     }
 
@@ -51,8 +50,7 @@ public class DriverTests : IDisposable
     public void ScanDevicesWindowsUpdateAndDeviceManager_StartTheirPrograms()
     {
         using var form = Ui.Open("Treiber");
-        form.btnScanPnp.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnScanPnp.Enabled));
+        Ui.ClickAndWait(form.btnScanPnp);
         Assert.StartsWith("Windows hat alle Geräte", form.lblDriverStatus.Text);
 
         form.btnUpdateWU.PerformClick();

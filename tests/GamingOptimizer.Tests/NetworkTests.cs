@@ -5,13 +5,6 @@ namespace GamingOptimizer.Tests;
 [Collection("Desktop")]
 public class NetworkTests
 {
-    private static Forms.MainForm Run(Button button, Forms.MainForm form)
-    {
-        button.PerformClick();
-        Assert.True(Ui.Pump(() => button.Enabled, 60000));
-        return form;
-    }
-
     private static List<string> Column(DataGridView grid, int column) =>
         grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[column].Value.ToString()).ToList();
 
@@ -19,7 +12,7 @@ public class NetworkTests
     public void PingAll_PingsEveryServerAtPingHost()
     {
         using var form = Ui.Open("Netzwerk");
-        Run(form.btnPingAll, form);
+        Ui.ClickAndWait(form.btnPingAll, 60000);
 
         Assert.Equal(8, form.dgvPing.Rows.Count);
         Assert.All(Column(form.dgvPing, 1), a => Assert.Equal("127.0.0.1", a));
@@ -30,7 +23,7 @@ public class NetworkTests
     public void SpeedTest_MeasuresLatencyDownloadAndUpload()
     {
         using var form = Ui.Open("Netzwerk");
-        Run(form.btnSpeedTest, form);
+        Ui.ClickAndWait(form.btnSpeedTest, 60000);
 
         Assert.Matches(@"^\d+ ms$", form.lblSpeedPing.Text);
         Assert.Matches(@"^[1-9]\d*[.,]\d Mbps$", form.lblSpeedDown.Text);
@@ -54,7 +47,7 @@ public class NetworkTests
     public void DnsTest_RatesEveryServer()
     {
         using var form = Ui.Open("Netzwerk");
-        Run(form.btnTestDns, form);
+        Ui.ClickAndWait(form.btnTestDns, 60000);
 
         Assert.Equal(DnsOptimizer.Servers.Select(s => s.Primary), Column(form.dgvDns, 1));
         Assert.All(Column(form.dgvDns, 2), ms => Assert.Matches(@"^\d+ ms$", ms));
@@ -79,7 +72,7 @@ public class NetworkTests
     {
         Stubs.ClearLog();
         using var form = Ui.Open("Netzwerk");
-        Run(form.btnTestDns, form);
+        Ui.ClickAndWait(form.btnTestDns, 60000);
         var adapter = (NetworkAdapter)form.cmbAdapters.SelectedItem;
         form.dgvDns.ClearSelection();
         form.dgvDns.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "Quad9").Selected = true;

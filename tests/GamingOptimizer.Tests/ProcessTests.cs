@@ -8,18 +8,12 @@ public class ProcessTests
     private static DataGridViewRow? Row(Forms.MainForm form, int pid) =>
         form.dgvProcesses.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => ((ProcessInfo)r.Tag).Pid == pid);
 
-    private static void Scan(Forms.MainForm form)
-    {
-        form.btnScanProc.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnScanProc.Enabled));
-    }
-
     [Fact]
     public void Processes_ListKillAndGamingCleanup()
     {
         using var vlc = Stubs.StartNamed("vlc");
         using var form = Ui.Open("Prozesse");
-        Scan(form);
+        Ui.ClickAndWait(form.btnScanProc);
         var row = Row(form, vlc.Id)!;
         Assert.Equal("Gaming-Cleanup", row.Cells["procStatus"].Value);
 

@@ -41,6 +41,13 @@ internal static class Ui
         return false;
     }
 
+    /// <summary>Clicks a button that stays disabled while its job runs, and waits for the job.</summary>
+    public static void ClickAndWait(Button button, int timeoutMs = 20000)
+    {
+        button.PerformClick();
+        Assert.True(Pump(() => button.Enabled, timeoutMs));
+    }
+
     /// <summary>
     /// Clicks and answers every message box that opens meanwhile with the given button, waiting
     /// for at least the given number of boxes. Returns the texts of the boxes in order.

@@ -26,8 +26,7 @@ public class WmiTests : IDisposable
     public void HardwareInfo_ShowsWmiAndRegistryValues()
     {
         using var form = Ui.Open("Hardware");
-        form.btnRefreshHw.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnRefreshHw.Enabled));
+        Ui.ClickAndWait(form.btnRefreshHw);
 
         var rows = Rows(form.dgvHardware, 0, 1);
         Assert.Equal("05.04.2023", rows["Datum"]);
@@ -63,8 +62,7 @@ public class WmiTests : IDisposable
     {
         Stubs.ClearLog();
         using var form = Ui.Open("Dienste");
-        form.btnLoadServices.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnLoadServices.Enabled));
+        Ui.ClickAndWait(form.btnLoadServices);
 
         var state = Rows(form.dgvServices, 0, 1);
         Assert.Equal("Stopped", state["Druckwarteschlange"]);
@@ -82,8 +80,7 @@ public class WmiTests : IDisposable
     public void DiskHealth_ReadsFullHoursAndWarnsOnReallocatedSectors()
     {
         using var form = Ui.Open("Datenträger");
-        form.btnScanDisks.PerformClick();
-        Assert.True(Ui.Pump(() => form.btnScanDisks.Enabled));
+        Ui.ClickAndWait(form.btnScanDisks);
 
         var cells = form.dgvDisks.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value.ToString()).ToArray();
         Assert.Equal(new[] { "Old HDD 1TB", "1.00 TB", "–", "41°C", "70000 h", "12", "Warnung" }, cells);
