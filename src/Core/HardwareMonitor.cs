@@ -373,10 +373,10 @@ public sealed class HardwareMonitor : IDisposable
             try
             {
                 for (int b = 0; b < thermSize; b++) Marshal.WriteByte(pData, b, 0);
-                Marshal.WriteInt32(pData, 0, 0x00010050); // NV_GPU_THERMAL_SETTINGS_VER = (1<<16)|80
+                Marshal.WriteInt32(pData, 0, 0x00010044); // NV_GPU_THERMAL_SETTINGS_VER = (1<<16)|68
                 if (_nvGetTemp(_nvGpuHandle, 0, pData) == 0)
                 {
-                    int t = Marshal.ReadInt32(pData, 24); // Sensor[0].currentTemp
+                    int t = Marshal.ReadInt32(pData, 20); // Sensor[0].currentTemp
                     if (t > 10 && t < 130) return t;
                 }
             }

@@ -1,9 +1,12 @@
 /* Stand-in for the kernel32.dll functions that GamingOptimizer imports, for running it under Mono
  * on Linux. Mono resolves kernel32.dll in the process itself, so stubs/run loads this library with
  * LD_PRELOAD. Memory figures are the machine's own, from sysinfo(2). */
+#include <dlfcn.h>
 #include <malloc.h>
 #include <stddef.h>
 #include <stdint.h>
+#include <stdio.h>
+#include <string.h>
 #include <sys/sysinfo.h>
 
 typedef struct {
@@ -37,7 +40,14 @@ int SetProcessWorkingSetSize(void *process, intptr_t min, intptr_t max)
     return 1;
 }
 
-/* No GPU driver library (nvapi64.dll, atiadlxx.dll) exists here. */
-void *LoadLibrary(const char *name) { (void)name; return NULL; }
-void *GetProcAddress(void *lib, const char *name) { (void)lib; (void)name; return NULL; }
-int FreeLibrary(void *lib) { (void)lib; return 1; }
+/* "name.dll" is loaded as "libname.so" from LD_LIBRARY_PATH; a missing one gives NULL as on Windows. */
+void *LoadLibrary(const char *name)
+{
+    char so[256];
+    size_t len = strlen(name);
+    if (len > 4 && strcmp(name + len - 4, ".dll") == 0) len -= 4;
+    snprintf(so, sizeof so, "lib%.*s.so", (int)len, name);
+    return dlopen(so, RTLD_NOW);
+}
+void *GetProcAddress(void *lib, const char *name) { return dlsym(lib, name); }
+int FreeLibrary(void *lib) { return dlclose(lib) == 0; }

@@ -14,6 +14,18 @@ public class HardwareTests
     }
 
     [Fact]
+    public void SystemTab_ShowsNvidiaGpuTemperature()
+    {
+        Environment.SetEnvironmentVariable("GPU_TEMP", "64");
+        try
+        {
+            using var form = Ui.Open("System");
+            Assert.True(Ui.Pump(() => form.lblGpuStats.Text.Contains("Temp: 64°C"), 5000), form.lblGpuStats.Text);
+        }
+        finally { Environment.SetEnvironmentVariable("GPU_TEMP", null); }
+    }
+
+    [Fact]
     public void Overlay_OpensShowsRamAndCloses()
     {
         using var form = Ui.Open("Check");
