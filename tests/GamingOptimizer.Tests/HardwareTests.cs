@@ -16,13 +16,9 @@ public class HardwareTests
     [Fact]
     public void SystemTab_ShowsNvidiaGpuTemperature()
     {
-        Environment.SetEnvironmentVariable("GPU_TEMP", "64");
-        try
-        {
-            using var form = Ui.Open("System");
-            Assert.True(Ui.Pump(() => form.lblGpuStats.Text.Contains("Temp: 64°C"), 5000), form.lblGpuStats.Text);
-        }
-        finally { Environment.SetEnvironmentVariable("GPU_TEMP", null); }
+        using var gpu  = Stubs.Setting("GPU_TEMP", "64");
+        using var form = Ui.Open("System");
+        Assert.True(Ui.Pump(() => form.lblGpuStats.Text.Contains("Temp: 64°C"), 5000), form.lblGpuStats.Text);
     }
 
     [Fact]

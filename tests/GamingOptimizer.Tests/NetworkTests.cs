@@ -56,15 +56,10 @@ public class NetworkTests
     [Fact]
     public void DnsTest_WithoutAnswerRatesKeineAntwort()
     {
-        var old = Environment.GetEnvironmentVariable("DNS_TEST_SERVER");
-        Environment.SetEnvironmentVariable("DNS_TEST_SERVER", "127.0.0.2");
-        try
-        {
-            using var cts = new CancellationTokenSource();
-            var results = DnsOptimizer.TestAllAsync(new SyncProgress(_ => cts.Cancel()), cts.Token).Result;
-            Assert.Equal("Keine Antwort", Assert.Single(results).Rating);
-        }
-        finally { Environment.SetEnvironmentVariable("DNS_TEST_SERVER", old); }
+        using var server = Stubs.Setting("DNS_TEST_SERVER", "127.0.0.2");
+        using var cts    = new CancellationTokenSource();
+        var results = DnsOptimizer.TestAllAsync(new SyncProgress(_ => cts.Cancel()), cts.Token).Result;
+        Assert.Equal("Keine Antwort", Assert.Single(results).Rating);
     }
 
     [Fact]

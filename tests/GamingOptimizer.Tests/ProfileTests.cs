@@ -60,20 +60,15 @@ public class ProfileTests : IDisposable
     [Fact]
     public void Profile_NamesAFailedFixAndStillRestoresTheRest()
     {
-        var path = Environment.GetEnvironmentVariable("PATH");
-        Environment.SetEnvironmentVariable("PATH", "/nonexistent");
-        try
-        {
-            var (ok, msg) = GamingProfile.Activate();
-            Assert.False(ok);
-            Assert.Equal("Gaming Profil aktiviert, fehlgeschlagen: Energieplan", msg);
-            Assert.True(GamingProfile.IsActive());
+        using var path = Stubs.Setting("PATH", "/nonexistent");
+        var (ok, msg) = GamingProfile.Activate();
+        Assert.False(ok);
+        Assert.Equal("Gaming Profil aktiviert, fehlgeschlagen: Energieplan", msg);
+        Assert.True(GamingProfile.IsActive());
 
-            Assert.StartsWith("Fehler: ", GamingProfile.Deactivate().msg);
-            Assert.False(GamingProfile.IsActive());
-            Assert.Equal(1, Value(SystemChecker.GameConfigKey, "GameDVR_Enabled"));
-        }
-        finally { Environment.SetEnvironmentVariable("PATH", path); }
+        Assert.StartsWith("Fehler: ", GamingProfile.Deactivate().msg);
+        Assert.False(GamingProfile.IsActive());
+        Assert.Equal(1, Value(SystemChecker.GameConfigKey, "GameDVR_Enabled"));
     }
 
     [Fact]

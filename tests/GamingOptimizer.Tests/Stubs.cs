@@ -12,11 +12,15 @@ internal static class Stubs
     public static void ClearLog() { if (File.Exists(LogPath)) File.Delete(LogPath); }
 
     /// <summary>Points the WMI stand-in at Data/pc.xml until disposed.</summary>
-    public static IDisposable TestPc()
+    public static IDisposable TestPc() =>
+        Setting("WMI_DATA", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "pc.xml"));
+
+    /// <summary>Sets an environment setting until disposed, then puts back the old value.</summary>
+    public static IDisposable Setting(string name, string value)
     {
-        var old = Environment.GetEnvironmentVariable("WMI_DATA");
-        Environment.SetEnvironmentVariable("WMI_DATA", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "pc.xml"));
-        return new Restore(() => Environment.SetEnvironmentVariable("WMI_DATA", old));
+        var old = Environment.GetEnvironmentVariable(name);
+        Environment.SetEnvironmentVariable(name, value);
+        return new Restore(() => Environment.SetEnvironmentVariable(name, old));
     }
 
     private sealed class Restore(Action undo) : IDisposable
