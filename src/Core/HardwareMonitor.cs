@@ -507,9 +507,11 @@ public sealed class HardwareMonitor : IDisposable
             foreach (var key in root.GetSubKeyNames())
             {
                 using var sub = root.OpenSubKey(key);
-                // Takes the first subkey holding a binary value of at least 8 bytes, read as a
-                // byte count. For example, 8589934592 bytes gives 8192 MB.
-                if (sub?.GetValue("HardwareInformation.qwMemorySize") is byte[] b && b.Length >= 8)
+                // Takes the first subkey holding a QWORD or a binary value of at least 8 bytes, read
+                // as a byte count. For example, 8589934592 bytes gives 8192 MB.
+                var qw = sub?.GetValue("HardwareInformation.qwMemorySize");
+                if (qw is long q) return q / 1_048_576f;
+                if (qw is byte[] b && b.Length >= 8)
                     return BitConverter.ToInt64(b, 0) / 1_048_576f;
             }
         }

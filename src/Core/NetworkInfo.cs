@@ -197,8 +197,10 @@ public static class DnsOptimizer
     private static void Run(string file, string args)
     {
         var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true };
-        // Blocks the caller for up to 10 s per netsh call.
+        // Blocks the caller for up to 10 s per netsh call. A nonzero exit code throws with netsh's
+        // own message, so the caller reports the failure.
         using var p = Process.Start(psi)!;
         p.WaitForExit(10000);
+        if (p.ExitCode != 0) throw new Exception(p.StandardOutput.ReadToEnd().Trim());
     }
 }

@@ -118,7 +118,7 @@ public static class SystemInfoReader
                 long cap = o["Capacity"] is ulong ul ? (long)ul : 0;
                 sumBytes += cap;
                 uint  spd  = o["Speed"] is uint sp ? sp : 0u;
-                int   smb  = o["SMBIOSMemoryType"] is ushort us ? (int)us : 0;
+                int   smb  = o["SMBIOSMemoryType"] is uint u ? (int)u : 0;
                 var   type = SmbiosMemType(smb);
                 string locator = Str(o, "DeviceLocator");
                 info.RamSlots.Add(new RamSlot(locator,

@@ -82,6 +82,7 @@ public class NetworkTests
 
         Assert.Equal((false, "Fehler: Ungültige Eingabe."), DnsOptimizer.ResetDns("eth\" & calc"));
         Assert.DoesNotContain("calc", Stubs.Log);
+        Assert.Equal((false, "Fehler: Element not found."), DnsOptimizer.SetDns("kein-adapter", "9.9.9.9", ""));
     }
 
     private sealed class SyncProgress(Action<DnsResult> report) : IProgress<DnsResult>

@@ -20,14 +20,20 @@ internal sealed class RegistryScope : IDisposable
         return this;
     }
 
-    /// <summary>Writes a DWORD, or deletes the value when null.</summary>
     public RegistryScope Set(RegistryKey hive, string path, string name, object? value)
     {
         Track(hive, path, name);
         using var k = hive.CreateSubKey(path)!;
-        if (value == null) k.DeleteValue(name, false);
-        else k.SetValue(name, value);
+        Write(k, name, value);
         return this;
+    }
+
+    /// <summary>Writes an int as DWORD and a long as QWORD, or deletes the value when null.</summary>
+    private static void Write(RegistryKey k, string name, object? value)
+    {
+        if (value == null) k.DeleteValue(name, false);
+        else if (value is long) k.SetValue(name, value, RegistryValueKind.QWord);
+        else k.SetValue(name, value);
     }
 
     /// <summary>A key that the test creates and that is deleted afterwards.</summary>
@@ -44,8 +50,7 @@ internal sealed class RegistryScope : IDisposable
         {
             var (hive, path, name, old) = _values[i];
             using var k = hive.CreateSubKey(path)!;
-            if (old == null) k.DeleteValue(name, false);
-            else k.SetValue(name, old);
+            Write(k, name, old);
         }
         foreach (var (hive, path) in _keys) hive.DeleteSubKeyTree(path, false);
     }

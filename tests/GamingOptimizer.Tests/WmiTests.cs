@@ -10,7 +10,7 @@ public class WmiTests : IDisposable
     private readonly IDisposable _wmi = Stubs.TestPc();
     private readonly RegistryScope _reg = new RegistryScope()
         .Set(Registry.LocalMachine, Gpu, "DriverDesc", "Test GPU 7700")
-        .Set(Registry.LocalMachine, Gpu, "HardwareInformation.qwMemorySize", BitConverter.GetBytes(12L << 30));
+        .Set(Registry.LocalMachine, Gpu, "HardwareInformation.qwMemorySize", 12L << 30);
 
     public void Dispose()
     {
