@@ -45,7 +45,7 @@ namespace GamingOptimizer.Core
                 {
                     // Processes that exit or deny access while being read are left out of the
                     // snapshot.
-                    try { snapshot[p.Id] = (p, p.TotalProcessorTime); } catch { }
+                    try { snapshot[p.Id] = (p, p.TotalProcessorTime); } catch { p.Dispose(); }
                 }
                 // CPU is sampled over this pause, and it must match `elapsed` below.
                 System.Threading.Thread.Sleep(800);
@@ -82,6 +82,7 @@ namespace GamingOptimizer.Core
                         });
                     }
                     catch { }
+                    finally { proc.Dispose(); }
                 }
                 return list.OrderByDescending(x => x.RamMb).ToList();
             });

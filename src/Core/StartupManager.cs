@@ -48,7 +48,17 @@ namespace GamingOptimizer.Core
 
                 return (true, $"'{entry.Name}' deaktiviert.");
             }
-            catch (Exception ex) { return (false, ex.Message); }
+            catch (Exception ex)
+            {
+                // The entry stays enabled, so its stored copy is taken back.
+                try
+                {
+                    using (var store = Registry.CurrentUser.OpenSubKey(DisabledKey, writable: true))
+                        store?.DeleteValue($"{entry.Source}|{entry.Name}", throwOnMissingValue: false);
+                }
+                catch { }
+                return (false, ex.Message);
+            }
         }
 
         public static (bool ok, string msg) Enable(StartupEntry entry)

@@ -217,8 +217,8 @@ public static class SystemInfoReader
     /// </summary>
     private static string SmbiosMemType(int t) => t switch
     {
-        20 => "DDR",
-        21 => "DDR2",
+        18 => "DDR",
+        19 => "DDR2",
         24 => "DDR3",
         26 => "DDR4",
         34 => "DDR5",

@@ -1082,7 +1082,8 @@ public partial class MainForm : Form
         int  h = pnlTempGraph.Height;
         int  pad = 36;
 
-        g.FillRectangle(new SolidBrush(Color.FromArgb(22, 22, 38)), 0, 0, w, h);
+        using var back = new SolidBrush(Color.FromArgb(22, 22, 38));
+        g.FillRectangle(back, 0, 0, w, h);
 
         using var gridPen = new Pen(Color.FromArgb(40, 40, 65));
         using var font    = new Font("Segoe UI", 7f);

@@ -79,7 +79,7 @@ public class OverlayForm : Form
     {
         // Heuristic: FPS scales with GPU load (no GPU monitoring SDK available)
         if (gpuLoad < 5) return 0;
-        if (gpuLoad > 95) return 60; // capped
+        if (gpuLoad > 95) return 144; // capped
         return (int)(144 * (gpuLoad / 100f));
     }
 
