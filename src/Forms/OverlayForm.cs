@@ -22,7 +22,7 @@ public class OverlayForm : Form
 
     // Value labels and their captions
     internal System.Windows.Forms.Label lblFps = null!, lblCpu = null!, lblGpu = null!, lblRam = null!, lblTemp = null!;
-    private System.Windows.Forms.Label lblFpsVal = null!, lblCpuVal = null!, lblGpuVal = null!, lblRamVal = null!, lblTempVal = null!;
+    private System.Windows.Forms.Label lblFpsCaption = null!, lblCpuCaption = null!, lblGpuCaption = null!, lblRamCaption = null!, lblTempCaption = null!;
 
     public OverlayForm()
     {
@@ -118,16 +118,16 @@ public class OverlayForm : Form
     }
 
     /// <summary>
-    /// The *Val labels are the captions in the fixed 52 px column, and the other five hold the
+    /// The *Caption labels sit in the fixed 52 px column, and the other five hold the
     /// values OnTick updates. The table fills the form, so it needs its own MouseDown hookup.
     /// </summary>
     private void InitializeComponent()
     {
-        lblFpsVal = MakeCaption("FPS");
-        lblCpuVal = MakeCaption("CPU");
-        lblGpuVal = MakeCaption("GPU");
-        lblRamVal = MakeCaption("RAM");
-        lblTempVal = MakeCaption("TEMP");
+        lblFpsCaption = MakeCaption("FPS");
+        lblCpuCaption = MakeCaption("CPU");
+        lblGpuCaption = MakeCaption("GPU");
+        lblRamCaption = MakeCaption("RAM");
+        lblTempCaption = MakeCaption("TEMP");
         lblFps = MakeValue("--");
         lblCpu = MakeValue("--");
         lblGpu = MakeValue("--");
@@ -147,15 +147,15 @@ public class OverlayForm : Form
         for (int i = 0; i < 5; i++)
             table.RowStyles.Add(new RowStyle(SizeType.Percent, 20f));
 
-        table.Controls.Add(lblFpsVal, 0, 0);
+        table.Controls.Add(lblFpsCaption, 0, 0);
         table.Controls.Add(lblFps, 1, 0);
-        table.Controls.Add(lblCpuVal, 0, 1);
+        table.Controls.Add(lblCpuCaption, 0, 1);
         table.Controls.Add(lblCpu, 1, 1);
-        table.Controls.Add(lblGpuVal, 0, 2);
+        table.Controls.Add(lblGpuCaption, 0, 2);
         table.Controls.Add(lblGpu, 1, 2);
-        table.Controls.Add(lblRamVal, 0, 3);
+        table.Controls.Add(lblRamCaption, 0, 3);
         table.Controls.Add(lblRam, 1, 3);
-        table.Controls.Add(lblTempVal, 0, 4);
+        table.Controls.Add(lblTempCaption, 0, 4);
         table.Controls.Add(lblTemp, 1, 4);
 
         FormBorderStyle = FormBorderStyle.None;
