@@ -34,8 +34,7 @@ public partial class MainForm : Form
     private CancellationTokenSource? _speedCts;
     private CancellationTokenSource? _dnsCts;
     /// <summary>
-    /// DrawTempLine uses 59 as the interval count, one less than this value, so both must change
-    /// together.
+    /// DrawTempLine spreads the history over one interval less than this value.
     /// </summary>
     private const int TempHistoryMax = 60;
     private readonly System.Collections.Concurrent.ConcurrentQueue<float> _cpuTemps = new();
@@ -1115,7 +1114,7 @@ public partial class MainForm : Form
         // The history is spread over 59 intervals, one fewer than TempHistoryMax, so 60 samples
         // fill the width exactly. With w=860 and pad=36, xStep is (860-36-8)/59 ≈ 13.83 px, and
         // the newest point lands at 36+816 = 852, which is w-8.
-        float xStep = (w - pad - 8) / (float)59;
+        float xStep = (w - pad - 8) / (float)(TempHistoryMax - 1);
         using var pen = new Pen(color, 2);
 
         for (int i = 1; i < arr.Length; i++)
@@ -1137,7 +1136,7 @@ public partial class MainForm : Form
         {
             // The label's x is derived from slot 59, like the newest point, and is then pulled
             // left to at most w-60 so the text fits.
-            int lx = pad + (int)(59 * xStep) + 2;
+            int lx = pad + (int)((TempHistoryMax - 1) * xStep) + 2;
             int ly = pad + (int)((100f - Math.Min(Math.Max(arr[^1], 0), 100)) / 100f * (h - 2 * pad)) - 10;
             using var cf = new Font("Segoe UI", 7.5f, FontStyle.Bold);
             using var cb = new SolidBrush(color);
