@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Management;
-using System.Net.Http;
 using System.Threading.Tasks;
-using GamingOptimizer.Core;
 
 namespace GamingOptimizer.Core
 {
@@ -37,11 +33,11 @@ namespace GamingOptimizer.Core
             {
                 progress.Report("Verbinde mit Windows Update...");
 
-                var updateSession = Type.GetTypeFromProgID("Microsoft.Update.Session");
-                if (updateSession == null)
+                var sessionType = Type.GetTypeFromProgID("Microsoft.Update.Session");
+                if (sessionType == null)
                     return (result, "Windows Update Session nicht gefunden.");
 
-                dynamic session = Activator.CreateInstance(updateSession)!;
+                dynamic session = Activator.CreateInstance(sessionType)!;
                 session.ClientApplicationID = "GamingOptimizer";
 
                 dynamic searcher = session.CreateUpdateSearcher();
@@ -79,8 +75,7 @@ namespace GamingOptimizer.Core
                     // field at "–".
                     try
                     {
-                        string driverInfo = (string)(update.DriverInfo.DriverProvider ?? "–");
-                        provider = driverInfo;
+                        provider = (string)(update.DriverInfo.DriverProvider ?? "–");
                     }
                     catch { }
 
@@ -129,19 +124,19 @@ namespace GamingOptimizer.Core
             int installed = 0, failed = 0;
             try
             {
-                var updateSession = Type.GetTypeFromProgID("Microsoft.Update.Session");
-                if (updateSession == null)
+                var sessionType = Type.GetTypeFromProgID("Microsoft.Update.Session");
+                if (sessionType == null)
                     return (0, 0, "Windows Update Session nicht gefunden.");
 
-                dynamic session = Activator.CreateInstance(updateSession)!;
+                dynamic session = Activator.CreateInstance(sessionType)!;
                 session.ClientApplicationID = "GamingOptimizer";
 
                 // UpdateCollection aufbauen
-                var selectedUpdates = Type.GetTypeFromProgID("Microsoft.Update.UpdateColl");
-                if (selectedUpdates == null)
+                var collectionType = Type.GetTypeFromProgID("Microsoft.Update.UpdateColl");
+                if (collectionType == null)
                     return (0, 0, "UpdateColl COM-Klasse nicht gefunden.");
 
-                dynamic toInstall = Activator.CreateInstance(selectedUpdates)!;
+                dynamic toInstall = Activator.CreateInstance(collectionType)!;
 
                 foreach (var upd in updates)
                 {
