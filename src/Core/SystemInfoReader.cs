@@ -46,8 +46,8 @@ public static class SystemInfoReader
 
         Try(() =>
         {
-            using var b2 = Query("SELECT Manufacturer, SMBIOSBIOSVersion, ReleaseDate FROM Win32_BIOS");
-            foreach (ManagementObject o in b2.Get())
+            using var bios = Query("SELECT Manufacturer, SMBIOSBIOSVersion, ReleaseDate FROM Win32_BIOS");
+            foreach (ManagementObject o in bios.Get())
             {
                 info.BiosVendor  = Str(o, "Manufacturer");
                 info.BiosVersion = Str(o, "SMBIOSBIOSVersion");
@@ -60,8 +60,8 @@ public static class SystemInfoReader
 
         Try(() =>
         {
-            using var cv = Query("SELECT Name, NumberOfCores, NumberOfLogicalProcessors, MaxClockSpeed, SocketDesignation, VirtualizationFirmwareEnabled FROM Win32_Processor");
-            foreach (ManagementObject o in cv.Get())
+            using var cpu = Query("SELECT Name, NumberOfCores, NumberOfLogicalProcessors, MaxClockSpeed, SocketDesignation, VirtualizationFirmwareEnabled FROM Win32_Processor");
+            foreach (ManagementObject o in cpu.Get())
             {
                 info.CpuName    = Str(o, "Name").Trim();
                 info.CpuCores   = Str(o, "NumberOfCores");
@@ -96,10 +96,7 @@ public static class SystemInfoReader
                     vram = regVal;
 
                 if (vram <= 0)
-                {
-                    uint raw = o["AdapterRAM"] is uint u ? u : 0u;
-                    vram = raw;
-                }
+                    vram = o["AdapterRAM"] is uint u ? u : 0u;
 
                 // Integer MiB, then a fractional GiB rounded by F0. For example, 8589934592 bytes
                 // gives 8192 MiB, then "8 GB".
@@ -112,8 +109,8 @@ public static class SystemInfoReader
         Try(() =>
         {
             long sumBytes = 0;
-            using var m2 = Query("SELECT Capacity, Speed, MemoryType, SMBIOSMemoryType, DeviceLocator FROM Win32_PhysicalMemory");
-            foreach (ManagementObject o in m2.Get())
+            using var memory = Query("SELECT Capacity, Speed, MemoryType, SMBIOSMemoryType, DeviceLocator FROM Win32_PhysicalMemory");
+            foreach (ManagementObject o in memory.Get())
             {
                 long cap = o["Capacity"] is ulong ul ? (long)ul : 0;
                 sumBytes += cap;
