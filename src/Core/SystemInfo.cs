@@ -39,11 +39,9 @@ public static class DiskHealthChecker
             foreach (ManagementObject mo in s.Get())
             {
                 var name  = mo["FriendlyName"]?.ToString()?.Trim() ?? "";
-                var btRaw = mo["BusType"];
                 // These properties arrive as ushort. Any other value becomes 0 and maps to "–".
-                int bt    = btRaw is ushort b ? b : 0;
-                var mtRaw = mo["MediaType"];
-                int mt    = mtRaw is ushort m ? m : 0;
+                int bt    = mo["BusType"] is ushort b ? b : 0;
+                int mt    = mo["MediaType"] is ushort m ? m : 0;
                 string bus = bt switch { 3 => "ATA", 7 => "USB", 11 => "SATA", 17 => "NVMe", _ => "–" };
                 string media = mt switch { 3 => "HDD", 4 => "SSD", _ => "" };
                 var label = media != "" ? bus + " (" + media + ")" : bus;
@@ -64,12 +62,11 @@ public static class DiskHealthChecker
                 var model  = mo["Model"]?.ToString()?.Trim() ?? "Unbekannt";
                 var serial = mo["SerialNumber"]?.ToString()?.Trim() ?? "–";
                 var pnp    = mo["PNPDeviceID"]?.ToString() ?? "";
-                var sizeRaw = mo["Size"];
-                var sizeUllong = sizeRaw is ulong sv ? sv : 0UL;
+                var size   = mo["Size"] is ulong sv ? sv : 0UL;
                 // Sizes use decimal units: 2,000,000,000,000 bytes gives "2.00 TB" and
                 // 500,107,862,016 gives "500 GB". A missing or zero size gives "–".
-                string sizeText = sizeUllong > 0 ? (sizeUllong >= (ulong)1e12
-                    ? $"{sizeUllong / 1e12:F2} TB" : $"{sizeUllong / 1e9:F0} GB") : "–";
+                string sizeText = size > 0 ? (size >= (ulong)1e12
+                    ? $"{size / 1e12:F2} TB" : $"{size / 1e9:F0} GB") : "–";
 
                 string ifaceType = "–";
                 // Names are matched by prefix in either direction, and the first hit in dictionary
@@ -98,9 +95,7 @@ public static class DiskHealthChecker
                 foreach (ManagementObject mo in ps.Get())
                 {
                     var inst = NormPnp(mo["InstanceName"]?.ToString() ?? "");
-                    var predRaw = mo["PredictFailure"];
-                    bool pred = predRaw is bool pb && pb;
-                    predictMap[inst] = pred;
+                    predictMap[inst] = mo["PredictFailure"] is true;
                 }
             }
 
