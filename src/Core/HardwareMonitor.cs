@@ -96,7 +96,7 @@ public sealed class HardwareMonitor : IDisposable
         // ReadGpuTemp.
         InitNvapi(out _nvapiLib, out _nvGpuHandle, out _nvGetTemp);
 
-        var diag = new System.Text.StringBuilder();
+        var diag = new StringBuilder();
         InitAdl(diag, out _adlLib, out _adlCtx, out _adlMalloc, out _adlNumAdapters,
                 out _adlPmStop, out _adlDevDestroy, out _adlPmData, out _adlPmAdapter, out _adlDevice,
                 out _adlOD6Temp, out _adlOD5Temp);
@@ -148,7 +148,7 @@ public sealed class HardwareMonitor : IDisposable
     /// records a short token in log, which ends up in AdlDiag. Once the context exists, later
     /// failures keep lib and ctx so Dispose can release them.
     /// </summary>
-    private static void InitAdl(System.Text.StringBuilder log,
+    private static void InitAdl(StringBuilder log,
         out nint lib, out nint ctx, out ADL_MALLOC_CB? malloc, out int numAdapters,
         out ADL_PMLogStop? pmStop, out ADL_PMLogDeviceDestroy? devDestroy,
         out nint pmData, out int pmAdapter, out uint pmDevice,
@@ -185,16 +185,16 @@ public sealed class HardwareMonitor : IDisposable
             nint od5Ptr = GetProcAddress(lib, "ADL2_Overdrive5_Temperature_Get");
             if (od5Ptr != IntPtr.Zero) od5 = Marshal.GetDelegateForFunctionPointer<ADL_OD5Temp>(od5Ptr);
 
-            nint piCreatePtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Create");
-            nint piDestroyPtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Destroy");
-            nint piStartPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Start");
-            nint piStopPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Stop");
-            if (piStartPtr != IntPtr.Zero && piStopPtr != IntPtr.Zero && piCreatePtr != IntPtr.Zero && piDestroyPtr != IntPtr.Zero)
+            nint pmCreatePtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Create");
+            nint pmDestroyPtr = GetProcAddress(lib, "ADL2_Device_PMLog_Device_Destroy");
+            nint pmStartPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Start");
+            nint pmStopPtr = GetProcAddress(lib, "ADL2_Adapter_PMLog_Stop");
+            if (pmStartPtr != IntPtr.Zero && pmStopPtr != IntPtr.Zero && pmCreatePtr != IntPtr.Zero && pmDestroyPtr != IntPtr.Zero)
             {
-                pmStop = Marshal.GetDelegateForFunctionPointer<ADL_PMLogStop>(piStopPtr);
-                devDestroy = Marshal.GetDelegateForFunctionPointer<ADL_PMLogDeviceDestroy>(piDestroyPtr);
-                var pmDeviceCreate = Marshal.GetDelegateForFunctionPointer<ADL_PMLogDeviceCreate>(piCreatePtr);
-                var pmStart = Marshal.GetDelegateForFunctionPointer<ADL_PMLogStart>(piStartPtr);
+                pmStop = Marshal.GetDelegateForFunctionPointer<ADL_PMLogStop>(pmStopPtr);
+                devDestroy = Marshal.GetDelegateForFunctionPointer<ADL_PMLogDeviceDestroy>(pmDestroyPtr);
+                var pmDeviceCreate = Marshal.GetDelegateForFunctionPointer<ADL_PMLogDeviceCreate>(pmCreatePtr);
+                var pmStart = Marshal.GetDelegateForFunctionPointer<ADL_PMLogStart>(pmStartPtr);
 
                 // 1032-byte input, zeroed first: sensor IDs as int32 from offset 0, then a 64-bit
                 // interval at offset 1024. Five sensors fill bytes 0 to 19, and the rest stays
@@ -395,7 +395,7 @@ public sealed class HardwareMonitor : IDisposable
     // CPU-Temperatur
     // ====================================================================
 
-    private static readonly string RmCli = @"C:\Program Files\AMD\RyzenMasterSDK\AMDRyzenMasterCLI\bin-prebuilt\AMDRyzenMasterCLI.exe";
+    private static readonly string RyzenMasterCli = @"C:\Program Files\AMD\RyzenMasterSDK\AMDRyzenMasterCLI\bin-prebuilt\AMDRyzenMasterCLI.exe";
 
     /// <summary>
     /// State for the Ryzen Master fallback. At most one CLI run is in flight, and a new one may
@@ -436,16 +436,16 @@ public sealed class HardwareMonitor : IDisposable
         {
             try
             {
-                if (!File.Exists(RmCli)) return;
-                var psi = new ProcessStartInfo { FileName = RmCli, Arguments = "--api GetPMTableData", RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true };
+                if (!File.Exists(RyzenMasterCli)) return;
+                var psi = new ProcessStartInfo { FileName = RyzenMasterCli, Arguments = "--api GetPMTableData", RedirectStandardOutput = true, UseShellExecute = false, CreateNoWindow = true };
                 using var p = Process.Start(psi);
                 if (p == null) return;
                 string o = p.StandardOutput.ReadToEnd();
                 // Output is read to the end before waiting, so the wait cannot stall on a full
                 // output pipe.
                 p.WaitForExit(8000);
-                var m = System.Text.RegularExpressions.Regex.Match(o, @"cHTC Current Value:\s*([\d.]+)\s*celsius");
-                if (m.Success && float.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) && v > 0f)
+                var m = Regex.Match(o, @"cHTC Current Value:\s*([\d.]+)\s*celsius");
+                if (m.Success && float.TryParse(m.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) && v > 0f)
                     _cpuTempCache = v;
             }
             catch { }
@@ -502,7 +502,7 @@ public sealed class HardwareMonitor : IDisposable
     {
         try
         {
-            using var root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}");
+            using var root = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}");
             if (root == null) return 0f;
             foreach (var key in root.GetSubKeyNames())
             {
