@@ -58,7 +58,7 @@ public static class NetworkTester
     {
         try
         {
-            using var ping = new System.Net.NetworkInformation.Ping();
+            using var ping = new Ping();
             // 3000 ms timeout. A timeout or any other non-success status yields -1.
             var reply = await ping.SendPingAsync(host, 3000);
             long ms = reply.Status == IPStatus.Success ? reply.RoundtripTime : -1;

@@ -48,7 +48,7 @@ namespace GamingOptimizer.Core
                     try { snapshot[p.Id] = (p, p.TotalProcessorTime); } catch { p.Dispose(); }
                 }
                 // CPU is sampled over this pause, and it must match `elapsed` below.
-                System.Threading.Thread.Sleep(800);
+                Thread.Sleep(800);
 
                 double elapsed = 0.8;
                 int cores = Math.Max(1, Environment.ProcessorCount);

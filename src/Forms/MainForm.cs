@@ -378,7 +378,7 @@ public partial class MainForm : Form
             long freedBytes = before - after;
 
             // Try to trim the working set of this process (the app itself)
-            SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, -1, -1);
+            SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, -1, -1);
 
             long freedMb = freedBytes / (1024 * 1024);
             // This runs on a pool thread, so UI updates are marshalled back to the form's thread.
