@@ -179,7 +179,7 @@ public static class DriverChecker
                 RedirectStandardError  = true
             };
             using var proc = Process.Start(psi);
-            string out1 = proc?.StandardOutput.ReadToEnd() ?? "";
+            string output = proc?.StandardOutput.ReadToEnd() ?? "";
             string err  = proc?.StandardError.ReadToEnd()  ?? "";
             proc?.WaitForExit(20000);
 
@@ -189,7 +189,7 @@ public static class DriverChecker
             if (exitCode == 0)
                 return (true, $"'{driver.Name}' wurde erfolgreich deinstalliert.");
             else
-                return (false, $"pnputil Fehler (Exit {exitCode}): {(string.IsNullOrWhiteSpace(err) ? out1 : err).Trim()}");
+                return (false, $"pnputil Fehler (Exit {exitCode}): {(string.IsNullOrWhiteSpace(err) ? output : err).Trim()}");
         }
         catch (Exception ex)
         {

@@ -73,8 +73,7 @@ public static class DnsOptimizer
             // shown, or "–" when none is set.
             if (ni.OperationalStatus != OperationalStatus.Up) continue;
             if (ni.NetworkInterfaceType == NetworkInterfaceType.Loopback) continue;
-            var props = ni.GetIPProperties();
-            var dns = props.DnsAddresses;
+            var dns = ni.GetIPProperties().DnsAddresses;
             string curDns = dns.Count > 0 ? dns[0].ToString() : "–";
             list.Add(new NetworkAdapter { Name = ni.Name, Description = ni.Description, CurrentDns = curDns });
         }
