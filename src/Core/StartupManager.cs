@@ -100,7 +100,8 @@ namespace GamingOptimizer.Core
                 {
                     // A split count of 2 keeps any '|' inside the name. Stored values with no '|'
                     // are skipped.
-                    var parts = stored.Split(new[] { '|' }, 2);                    if (parts.Length == 2)
+                    var parts = stored.Split(new[] { '|' }, 2);
+                    if (parts.Length == 2)
                         list.Add(new StartupEntry { Source = parts[0], Name = parts[1], Command = key.GetValue(stored)?.ToString() ?? "", IsEnabled = false });
                 }
             }
