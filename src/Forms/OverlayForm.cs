@@ -185,14 +185,14 @@ public class OverlayForm : Form
     {
         Text = text,
         Font = new System.Drawing.Font("Segoe UI", 9.5f, System.Drawing.FontStyle.Bold),
-        ForeColor = System.Drawing.Color.FromArgb(80, 230, 120),
+        ForeColor = Colors.Good,
         AutoSize = false,
         Dock = DockStyle.Fill,
         TextAlign = System.Drawing.ContentAlignment.MiddleRight,
     };
 
     /// <summary>
-    /// Good equals the color MakeValue starts with, so values not yet colored read as green.
+    /// MakeValue starts with Good, so values not yet colored read as green.
     /// </summary>
     private static class Colors
     {
